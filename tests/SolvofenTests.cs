@@ -161,10 +161,14 @@ namespace ixnoren.Tests
         [Fact]
         public void MenuSinkTracesAndExecuteMenuItemAnswers2()
         {
+            addIn.GetMenuItems(null, null);
+            addIn.SelectionChanged(null, null);
             Assert.Equal(2, addIn.ExecuteMenuItem(null, "CMD1"));
 
             string[] lines = File.ReadAllLines(Path.Combine(sTemp, "solvofen.log"));
-            Assert.EndsWith("ExecuteMenuItem called", lines[lines.Length - 1]);
+            Assert.EndsWith("GetMenuItems called", lines[0]);
+            Assert.EndsWith("SelectionChanged called", lines[1]);
+            Assert.EndsWith("ExecuteMenuItem called", lines[2]);
         }
     }
 }

@@ -118,10 +118,14 @@ namespace ixnoren
 
         public void GetMenuItems(IDocProfiles pProfiles, ControlMenu pMenu)
         {      
+            if (bTrace)
+                WriteInLog("GetMenuItems called");
         }
 
         public void SelectionChanged(IDocProfiles pProfiles, ControlMenu pMenu)
         {             
+            if (bTrace)
+                WriteInLog("SelectionChanged called");
         }
 
         private void WriteInLog(string sLogLine)
