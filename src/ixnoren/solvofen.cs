@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Resources;
 
 using Hummingbird.DM.Server.Interop.PCDClient;
 using Hummingbird.DM.Extensions.Interop.DOCSObjects;
@@ -41,7 +40,7 @@ namespace ixnoren
             {
                 // An empty owner means the table name is used unqualified in the statement below.
                 string sOwner = GetTableOwner(pApp.DST, "USER_COMPUTERS");
-                string sUserName = Environment.UserDomainName.ToUpper() + "\\" + Environment.UserName.ToUpper(); ;
+                string sUserName = Environment.UserDomainName.ToUpper() + "\\" + Environment.UserName.ToUpper();
                 string sMachine = Environment.MachineName.ToUpper();
 		string sUserProfile = Environment.GetEnvironmentVariable("USERPROFILE") ?? string.Empty;
                 // First try the per-library shadow value, named "%" plus the primary library name,
