@@ -52,10 +52,14 @@ namespace ixnoren.Tests
                 key?.DeleteValue(sName, false);
         }
 
+        private string LogFile()
+        {
+            return Path.Combine(sTemp, "solvofen.log");
+        }
+
         private string Log()
         {
-            string sFile = Path.Combine(sTemp, "solvofen.log");
-            return File.Exists(sFile) ? File.ReadAllText(sFile) : string.Empty;
+            return File.Exists(LogFile()) ? File.ReadAllText(LogFile()) : string.Empty;
         }
 
         private static string LastStatement()
@@ -165,7 +169,7 @@ namespace ixnoren.Tests
             addIn.SelectionChanged(null, null);
             Assert.Equal(2, addIn.ExecuteMenuItem(null, "CMD1"));
 
-            string[] lines = File.ReadAllLines(Path.Combine(sTemp, "solvofen.log"));
+            string[] lines = File.ReadAllLines(LogFile());
             Assert.EndsWith("GetMenuItems called", lines[0]);
             Assert.EndsWith("SelectionChanged called", lines[1]);
             Assert.EndsWith("ExecuteMenuItem called", lines[2]);
